@@ -117,6 +117,7 @@ namespace KBpTipEvServer
             return null;
         }
 
+        //Los nombres van en una cadena: esta operación del contrato no declara object[] como tipo conocido
         public object AS_GetProviderNames()
         {
             return string.Join(",", proveedores);
