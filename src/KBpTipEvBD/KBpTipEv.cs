@@ -91,18 +91,11 @@ namespace KBpTipEvBD
                     return objRespuesta;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException te)
             {
+                //No se envía otra vez el delta: el servidor pudo haberlo aplicado antes de vencer el tiempo
                 this.InicializaServer();
-                object objRespuesta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (objRespuesta == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return objRespuesta;
-                }
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -526,15 +519,11 @@ namespace KBpTipEvBD
                 pDataOUT = pArrDataOUT;
                 return lIntRespuesta;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException te)
             {
+                //No se envía otra vez el SQL: el servidor pudo haberlo ejecutado antes de vencer el tiempo
                 InicializaServer();
-
-                object[] pArrDataIN = (object[])pDataIN;
-                object[] pArrDataOUT;
-                int lIntRespuesta = com.EjecutarSQL(pArrDataIN, out pArrDataOUT, out pStError);
-                pDataOUT = pArrDataOUT;
-                return lIntRespuesta;
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -23,12 +23,12 @@ namespace KBpTipEvServer
         private List<string> proveedores = new List<string>();
 
         /// <summary>
-        /// Abre el servidor en la dirección dada, con el mismo binding y serializador que la DLL
+        /// Abre el servidor (este u otro tipo de servicio dado) en la dirección dada, con el mismo binding y serializador que la DLL
         /// </summary>
-        public static ServiceHost Abrir(string direccion)
+        public static ServiceHost Abrir(string direccion, Type servicio = null)
         {
-            ServiceHost host = new ServiceHost(typeof(ServidorKBpTipEv));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKBpTipEvWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            ServiceHost host = new ServiceHost(servicio ?? typeof(ServidorKBpTipEv));
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKBpTipEvWCF), new NetTcpBinding(SecurityMode.Transport), direccion);
             SerializadorTiposConocidos.Aplicar(endpoint);
             host.Open();
             return host;

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
+using System.Threading;
+using KBpTipEvBD.ServiceReference;
 using KBpTipEvServer;
 using Midas;
 using Xunit;
@@ -19,6 +22,24 @@ namespace KBpTipEvBD.Tests
         public void Dispose()
         {
             Host.Abort();
+        }
+    }
+
+    /// <summary>
+    /// Servidor sustituto que aplica los cambios y el SQL y tarda un segundo en responder
+    /// </summary>
+    public class ServidorLento : ServidorKBpTipEv, IKBpTipEvWCF
+    {
+        public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            Thread.Sleep(1000);
+            return base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+        }
+
+        public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            Thread.Sleep(1000);
+            return base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
         }
     }
 
@@ -189,20 +210,48 @@ namespace KBpTipEvBD.Tests
             try
             {
                 IAppServer lector = Conectar(direccion, "reconecta");
-                IKBpTipEv sql = Conectar(direccion, "reconecta");
                 IAppServer rechazado = Conectar(direccion, "");
                 host.Abort();
                 host = ServidorKBpTipEv.Abrir(direccion + "/KBpTipEvWCF");
                 object parametros = DBNull.Value;
                 object ownerData = null;
-                object datos;
-                string error;
                 int registros;
 
                 Assert.Equal(new object[] { "dsp", "", "reconecta", "" }, lector.AS_GetRecords("dsp", -1, out registros, 0, null, ref parametros, ref ownerData));
-                Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
                 COMException ex = Assert.Throws<COMException>(() => rechazado.AS_GetRecords("dsp", -1, out registros, 0, null, ref parametros, ref ownerData));
                 Assert.Equal("Debe ingresar el usuario", ex.Message);
+            }
+            finally
+            {
+                host.Abort();
+            }
+        }
+
+        //Deja al canal del objeto menos tiempo de respuesta del que tarda ServidorLento
+        private static void AcortarTiempo(KBpTipEv objeto)
+        {
+            IContextChannel canal = (IContextChannel)typeof(KBpTipEv).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(objeto);
+            canal.OperationTimeout = TimeSpan.FromMilliseconds(200);
+        }
+
+        [Fact]
+        public void TiempoVencido_NoEnviaOtraVezLosCambios()
+        {
+            const string direccion = "net.tcp://localhost:8543";
+            ServiceHost host = ServidorKBpTipEv.Abrir(direccion + "/KBpTipEvWCF", typeof(ServidorLento));
+            try
+            {
+                KBpTipEv objeto = Conectar(direccion, "usuario");
+                object ownerData = null;
+                object datos;
+                string error;
+                int errores;
+
+                AcortarTiempo(objeto);
+                Assert.Throws<COMException>(() => ((IAppServer)objeto).AS_ApplyUpdates("dsp", new object[] { "1001" }, 0, out errores, ref ownerData));
+                AcortarTiempo(objeto);
+                Assert.Throws<COMException>(() => ((IKBpTipEv)objeto).EjecutarSQL(new object[] { "UPDATE" }, out datos, out error));
+                Assert.Equal(0, ((IKBpTipEv)objeto).GenerarRMT(new object[0]));
             }
             finally
             {
