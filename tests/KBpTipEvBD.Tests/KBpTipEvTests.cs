@@ -26,20 +26,22 @@ namespace KBpTipEvBD.Tests
     }
 
     /// <summary>
-    /// Servidor sustituto que aplica los cambios y el SQL y tarda un segundo en responder
+    /// Servidor sustituto que aplica los cambios y el SQL y después tarda un segundo en responder
     /// </summary>
     public class ServidorLento : ServidorKBpTipEv, IKBpTipEvWCF
     {
         public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
+            object respuesta = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
             Thread.Sleep(1000);
-            return base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            return respuesta;
         }
 
         public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
+            int respuesta = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
             Thread.Sleep(1000);
-            return base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            return respuesta;
         }
     }
 
