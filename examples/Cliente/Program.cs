@@ -1,6 +1,6 @@
 // Ejemplo que hace la parte del cliente de escritorio que carga la DLL por COM: la usa como IKBpTipEv
 // y como Midas.IAppServer contra el servidor de aplicaciones e imprime lo que responde cada llamada.
-// Argumentos: valueA, valueB, usuario y clave.
+// Argumentos: dirección, servicio, usuario y clave.
 using System;
 using Midas;
 using KBpTipEvBD;
@@ -11,15 +11,15 @@ namespace Cliente
     {
         static void Main(string[] args)
         {
-            string valueA = args.Length > 0 ? args[0] : "net.tcp://localhost:8523";
-            string valueB = args.Length > 1 ? args[1] : "KBpTipEvWCF";
+            string direccion = args.Length > 0 ? args[0] : "net.tcp://localhost:8523";
+            string servicio = args.Length > 1 ? args[1] : "KBpTipEvWCF";
             string usuario = args.Length > 2 ? args[2] : "ADMIN";
             string clave = args.Length > 3 ? args[3] : "CLAVE";
 
             KBpTipEv objeto = new KBpTipEv();
             IKBpTipEv kbp = objeto;
             IAppServer appServer = objeto;
-            kbp.Set_Appserver(valueA, valueB);
+            kbp.Set_Appserver(direccion, servicio);
 
             object datos;
             string error;

@@ -7,7 +7,7 @@ namespace KBpTipEvBD
     [Guid("32FB8824-FCB5-44FB-824D-319E03D14511")]
     public interface IKBpTipEv
     {
-        void Set_Appserver(string valueA, string valueB);              
+        void Set_Appserver(string pStDireccion, string pStServicio);              
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

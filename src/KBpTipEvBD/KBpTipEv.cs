@@ -26,13 +26,13 @@ namespace KBpTipEvBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA, g_valueB;
+        private string g_direccion, g_servicio;
 
         private void InicializaServer()       
         {
 
 
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_direccion, g_servicio);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -42,11 +42,11 @@ namespace KBpTipEvBD
         /// <summary>
         /// Setear la Conexión del Appserver con la DLL
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStDireccion, string pStServicio)
         {            
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<KBpTipEvBD.ServiceReference.IKBpTipEvWCF>(valueA, valueB).Channel;
+            g_direccion = pStDireccion;
+            g_servicio = pStServicio;
+            com = new KactusDiscovery.ServiceWrapper<KBpTipEvBD.ServiceReference.IKBpTipEvWCF>(pStDireccion, pStServicio).Channel;
 
         }
 

@@ -7,15 +7,15 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal al servidor de aplicaciones: valueA es la dirección base, valueB el nombre del servicio
+    /// Crea el canal al servidor de aplicaciones: direccion es la dirección base, servicio el nombre del servicio
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string direccion, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress(valueA + "/" + valueB));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress(direccion + "/" + servicio));
             SerializadorTiposConocidos.Aplicar(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
