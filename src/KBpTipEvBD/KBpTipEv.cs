@@ -20,7 +20,7 @@ namespace KBpTipEvBD
         }
 
         //Mensaje de Desconexion al servidor
-        string Message ="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeDesconexion ="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         private KBpTipEvBD.ServiceReference.IKBpTipEvWCF com;
         private object g_data_in;
@@ -95,7 +95,7 @@ namespace KBpTipEvBD
             {
                 //No se envía otra vez el delta: el servidor pudo haberlo aplicado antes de vencer el tiempo
                 this.InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -182,7 +182,7 @@ namespace KBpTipEvBD
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -207,7 +207,7 @@ namespace KBpTipEvBD
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -232,7 +232,7 @@ namespace KBpTipEvBD
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -256,7 +256,7 @@ namespace KBpTipEvBD
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -280,7 +280,7 @@ namespace KBpTipEvBD
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -356,11 +356,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -380,11 +380,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -405,11 +405,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -432,11 +432,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -457,11 +457,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -483,11 +483,11 @@ namespace KBpTipEvBD
             }
             catch (System.ServiceModel.CommunicationException ce)
             {
-                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (System.TimeoutException te)
             {
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
@@ -523,7 +523,7 @@ namespace KBpTipEvBD
             {
                 //No se envía otra vez el SQL: el servidor pudo haberlo ejecutado antes de vencer el tiempo
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + MensajeDesconexion);
             }
             catch (Exception ex)
             {
