@@ -56,9 +56,9 @@ namespace KBpTipEvBD
 
         #endregion
 
-        #region Metodos de la interface DataSnapp
+        #region Metodos de la interface DataSnap
 
-        //Metodo que recibe las actulizaciones del cliente para aplicarlas
+        //Metodo que recibe las actualizaciones del cliente para aplicarlas
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             try
