@@ -448,8 +448,7 @@ namespace KBpTipEvBD
             try
             {
                  object[] lObjPDataIN = (object[])pDataIN;
-                 int pRetorno = com.GenerarRMT(lObjPDataIN);
-                 return pRetorno;
+                 return com.GenerarRMT(lObjPDataIN);
             }
             catch (System.ServiceModel.FaultException fe)
             {
