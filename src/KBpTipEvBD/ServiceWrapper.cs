@@ -7,7 +7,7 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal al servidor de aplicaciones: direccion es la dirección base, servicio el nombre del servicio
+    /// Crea el canal al servidor de aplicaciones en la dirección base seguida del nombre del servicio
     /// </summary>
     public class ServiceWrapper<T>
     {
