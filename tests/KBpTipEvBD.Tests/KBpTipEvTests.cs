@@ -12,20 +12,6 @@ using Xunit;
 namespace KBpTipEvBD.Tests
 {
     /// <summary>
-    /// Servidor sustituto compartido por las pruebas, abierto en loopback dentro del proceso
-    /// </summary>
-    public class ServidorCompartido : IDisposable
-    {
-        public const string Direccion = "net.tcp://localhost:8541";
-        public ServiceHost Host = ServidorKBpTipEv.Abrir(Direccion + "/KBpTipEvWCF");
-
-        public void Dispose()
-        {
-            Host.Abort();
-        }
-    }
-
-    /// <summary>
     /// Servidor sustituto que aplica los cambios y el SQL y después tarda un segundo en responder
     /// </summary>
     public class ServidorLento : ServidorKBpTipEv, IKBpTipEvWCF
@@ -45,15 +31,27 @@ namespace KBpTipEvBD.Tests
         }
     }
 
-    public class KBpTipEvTests : IClassFixture<ServidorCompartido>, IDisposable
+    public class KBpTipEvTests : IDisposable
     {
+        //Cada prueba abre el servidor sustituto en loopback en su propio puerto: el de Mono a veces pierde la
+        //conexión que llega mientras cierra la sesión de otra, y la prueba se quedaría esperando
+        private static int ultimoPuerto = 8550;
+        private string direccionServidor = "net.tcp://localhost:" + Interlocked.Increment(ref ultimoPuerto);
+        private ServiceHost servidor;
+
         //Objetos creados por la prueba: se liberan al final para cerrar sus sesiones en el servidor
         private List<KBpTipEv> objetos = new List<KBpTipEv>();
+
+        public KBpTipEvTests()
+        {
+            servidor = ServidorKBpTipEv.Abrir(direccionServidor + "/KBpTipEvWCF");
+        }
 
         public void Dispose()
         {
             foreach (KBpTipEv objeto in objetos)
                 objeto.Dispose();
+            servidor.Abort();
         }
 
         //Crea el objeto como el cliente, lo conecta y entra con el usuario dado
@@ -74,7 +72,7 @@ namespace KBpTipEvBD.Tests
             KBpTipEv objeto = new KBpTipEv();
             objetos.Add(objeto);
             IKBpTipEv cliente = objeto;
-            cliente.Set_Appserver(ServidorCompartido.Direccion, "KBpTipEvWCF");
+            cliente.Set_Appserver(direccionServidor, "KBpTipEvWCF");
             object datos;
             string error;
 
@@ -85,7 +83,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void AsignaEmpresa_EjecutarSQL_DevuelveLaEmpresaYElSQL()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
             kbp.AsignaEmpresa(new object[] { "07" });
             object datos;
             string error;
@@ -97,7 +95,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void BuscarFechaServidor_DevuelveLaFechaDelServidor()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
 
             Assert.InRange((DateTime.Now - kbp.BuscarFechaServidor()).Duration(), TimeSpan.Zero, TimeSpan.FromMinutes(1));
         }
@@ -105,7 +103,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void Generic_DevuelveLosDatosYSuCantidad()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
             object datos;
 
             Assert.Equal(2, kbp.Generic(new object[] { "CONSULTA", 5 }, out datos));
@@ -115,7 +113,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void ActualizarSalidas_LlegaAlServidor()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
             kbp.ActualizarSalidas("PRG-SALIDA");
 
             lock (ServidorKBpTipEv.Salidas)
@@ -127,7 +125,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void BuscarPathProgramaArreglo_DevuelveUnaRutaPorPrograma()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
             object rutas;
             kbp.BuscarPathProgramaArreglo(new object[] { "P1", "P2" }, "params", "TIPO", "USR", out rutas);
 
@@ -137,7 +135,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void GenerarRMT_DevuelveElNumeroDelServidor()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
 
             Assert.Equal(3, kbp.GenerarRMT(new object[] { "a", "b", "c" }));
         }
@@ -145,7 +143,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void Proveedor_Lectura()
         {
-            IAppServer appServer = Conectar(ServidorCompartido.Direccion, "lector");
+            IAppServer appServer = Conectar(direccionServidor, "lector");
             object parametros = new object[] { "01", new object[] { 1, "x" } };
             object ownerData = "owner";
             int registros;
@@ -163,7 +161,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void Proveedor_Escritura()
         {
-            IAppServer appServer = Conectar(ServidorCompartido.Direccion, "usuario");
+            IAppServer appServer = Conectar(direccionServidor, "usuario");
             object ownerData = null;
             int errores;
 
@@ -178,7 +176,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void Dispose_DespuesUnaLlamadaFalla()
         {
-            KBpTipEv objeto = Conectar(ServidorCompartido.Direccion, "usuario");
+            KBpTipEv objeto = Conectar(direccionServidor, "usuario");
             objeto.Dispose();
 
             Assert.Throws<COMException>(() => ((IKBpTipEv)objeto).BuscarFechaServidor());
@@ -187,7 +185,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void ValoresVacios_SeEnvianComoCadenaVacia()
         {
-            KBpTipEv objeto = Conectar(ServidorCompartido.Direccion, "usuario");
+            KBpTipEv objeto = Conectar(direccionServidor, "usuario");
             IAppServer appServer = objeto;
             object parametros = DBNull.Value;
             object ownerData = null;
@@ -264,7 +262,7 @@ namespace KBpTipEvBD.Tests
         [Fact]
         public void ErrorDelServidor_LlegaComoCOMException()
         {
-            IKBpTipEv kbp = Conectar(ServidorCompartido.Direccion, "usuario");
+            IKBpTipEv kbp = Conectar(direccionServidor, "usuario");
 
             Assert.Throws<COMException>(() => kbp.AsignaEmpresa(new object[0]));
         }
